@@ -1,0 +1,10 @@
+namespace Talnetec.Glue
+{
+	public class MaterialManager:Manager<Material>
+	{
+		public MaterialManager()
+		{
+			
+		}
+	}
+}

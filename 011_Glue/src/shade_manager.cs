@@ -1,0 +1,6 @@
+namespace Talnetec.Glue
+{
+    public class ShaderManager : Manager<Shader>
+    {
+    }
+}
