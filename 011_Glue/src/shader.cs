@@ -209,11 +209,9 @@ namespace Talnetec.Glue
 			int len;
 		        Gl.glGetObjectParameterivARB(handle, Gl.GL_OBJECT_INFO_LOG_LENGTH_ARB, out len);
 			int alen;
-			string c = new string ('\0',len);
-			IntPtr ch = Marshal.StringToHGlobalAnsi(c);
+			System.Text.StringBuilder ch = new System.Text.StringBuilder(len);
 			Gl.glGetInfoLogARB(handle,len,out alen,ch);
-			string st = Marshal.PtrToStringAnsi (ch);
-			Marshal.FreeHGlobal(ch);
+			string st = ch.ToString();
 			
                         Console.WriteLine("GLSL Infolog [" + st + "]" );
 		}

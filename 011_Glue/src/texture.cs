@@ -63,7 +63,7 @@ namespace Talnetec.Glue
 		{
 			if(Active)
 			{
-				if (Gl.glIsTexture(Id) != 1) {
+				if (!Gl.glIsTexture(Id)) {
 					console.WriteLine ("id "+Id+" is not a texture");
 				} else {
 					Gl.glDeleteTextures (1,ref Id);
@@ -139,6 +139,18 @@ namespace Talnetec.Glue
 			return new Texture (filename).Id;
 		}
 		
+		// the head of SDL's SDL_Surface in its native layout (Tao's struct is packed for 32 bit)
+		[StructLayout(LayoutKind.Sequential)]
+		private struct Surface
+		{
+			public uint flags;
+			public IntPtr format;
+			public int w;
+			public int h;
+			public ushort pitch;
+			public IntPtr pixels;
+		}
+
 		public void LoadSdl (string filename)
 		{
 			console.WriteLine("attempting to load " + filename);
@@ -150,7 +162,7 @@ namespace Talnetec.Glue
 				console.WriteLine(Sdl.SDL_GetError());
 				throw new Exception ("error loading image :" + filename); 
 			}
-			Sdl.SDL_Surface sur = (Sdl.SDL_Surface)Marshal.PtrToStructure (ptr,typeof(Sdl.SDL_Surface));
+			Surface sur = (Surface)Marshal.PtrToStructure (ptr,typeof(Surface));
 			
 			console.WriteLine("H = " + sur.h);
 			

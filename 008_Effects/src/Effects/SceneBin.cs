@@ -13,6 +13,15 @@ namespace Talnetec.Effects
 {
     public class SceneBin : Glue.Effect
     {
+        Scene mesh3d;
+
+        public string camera = "Camera01";
+
+        public double timer;
+        public string filename;
+
+        DateTime start;
+
         public
         SceneBin()
         {
@@ -23,7 +32,8 @@ namespace Talnetec.Effects
         Init()
         {
             string name = filename;
-            mesh3d = Manager<Scene>.Get(name);
+            if (Manager<Scene>.ContainsKey(name))
+                mesh3d = Manager<Scene>.Get(name);
             if (mesh3d == null)
             {
                 FileStream stream = new FileStream(filename, FileMode.Open);

@@ -91,6 +91,8 @@ namespace Talnetec.Main
 
 		public void Stop()// stopping music
 		{
+			SdlMixer.Mix_HaltMusic();
+			SdlMixer.Mix_CloseAudio();
 		}
 
 		//Event function that occurs when the music has finished

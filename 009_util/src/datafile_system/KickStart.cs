@@ -128,6 +128,7 @@ namespace Talnetec.Main
 					case "-d":
 					case "--data":
 						Core.Configuration.DataPath = arguments[i+1];
+						Core.Configuration.Load("configuration.xml");
 						i++;
 						break;
 					default :

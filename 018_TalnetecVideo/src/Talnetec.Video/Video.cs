@@ -229,9 +229,9 @@ namespace Talnetec.Video
 			Sdl.SDL_SetVideoMode(Width, Height, 0, flags);
 			Sdl.SDL_ShowCursor(0);
 
-			VideoSdl.glVersion = Marshal.PtrToStringAnsi(Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_VERSION));
-			VideoSdl.videoCard = Marshal.PtrToStringAnsi(Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_RENDERER));
-			VideoSdl.vendor = Marshal.PtrToStringAnsi(Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_VENDOR));
+			VideoSdl.glVersion = Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_VERSION);
+			VideoSdl.videoCard = Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_RENDERER);
+			VideoSdl.vendor = Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_VENDOR);
 
 			Console.WriteLine("GL_VERSION:"+glVersion);
 			Console.WriteLine("GL_RENDERER:"+videoCard);

@@ -226,7 +226,7 @@ namespace Talnetec.Mesh.Loader
 				loadRoll(c.Path,node);
 				loadRotations(c.Path,node);
 			
-				foreach(XmlNode fog in node.SelectNodes("Fog"))
+				foreach(XmlNode fog in node.SelectNodes("Fog/*"))
 				{
 					c.FogEnabled=true;
 					switch(fog.Name)

@@ -1,0 +1,68 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using Talnetec.Glue.Mesh;
+using Talnetec.Mesh.Loader;
+using Xunit;
+
+namespace Talnetec.Tests
+{
+	/// tests/data/scene.xml: a red quad in front of Camera01, moving from the left (timer 0) to the right (timer 1)
+	public class SceneTests
+	{
+		static void AssertQuadAt(double x, double empty)
+		{
+			Assert.True(Engine.Pixel(x, 0.5)[0] > 150, "the quad is not at " + x);
+			Assert.Equal(0, Engine.Pixel(empty, 0.5)[0]);
+		}
+
+		[Theory]
+		[InlineData("scene.xml")]
+		[InlineData("scene.xml.gz")]
+		public void AnXmlSceneMovesOverTheEffectsSpan(string filename)
+		{
+			Engine.Run(delegate {
+				Engine.Script("<effects><effect type='XmlMeshEffect' name='scene' start='0' stop='1000'>" +
+					"<parameter name='filename' type='System.String' value='" + filename + "'/>" +
+					"<parameter name='rootDirectory' type='System.String' value='tests/data/'/>" +
+					"<parameter name='camera' type='System.String' value='Camera01'/></effect></effects>");
+				Engine.DrawAt(0.5);
+				AssertQuadAt(0.32, 0.68);
+				Engine.DrawAt(999.5);
+				AssertQuadAt(0.68, 0.32);
+			});
+		}
+
+		[Fact]
+		public void ASceneSavedWithBinaryFormatterIsDrawnBySceneBin()
+		{
+			Engine.Run(delegate {
+				Loader_xml loader = new Loader_xml();
+				loader.DataDir = "tests/data/";
+				Scene scene = loader.Load("scene.xml");
+				string file = Path.GetTempFileName();
+				using (FileStream stream = File.Create(file))
+					new BinaryFormatter().Serialize(stream, scene);
+
+				Engine.Script("<effects><effect type='SceneBin' name='bin' start='0' stop='1000'>" +
+					"<parameter name='filename' type='System.String' value='" + file + "'/></effect></effects>");
+				Engine.DrawAt(0.5);
+				AssertQuadAt(0.32, 0.68);
+			});
+		}
+
+		[Fact]
+		public void TheLoaderReadsTheCamerasFog()
+		{
+			Engine.Run(delegate {
+				Loader_xml loader = new Loader_xml();
+				loader.DataDir = "tests/data/";
+				Camera camera = loader.Load("scene.xml").Cameras["Camera01"];
+				Assert.True(camera.FogEnabled);
+				Assert.Equal(new float[] { 0, 0, 1, 1 }, camera.FogColor);
+				Assert.Equal(0, camera.FogExponential);
+				Assert.Equal(1.0, camera.FogNear);
+				Assert.Equal(50.0, camera.FogFar);
+			});
+		}
+	}
+}
