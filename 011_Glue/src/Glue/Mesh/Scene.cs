@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Tao.OpenGl;
 
 namespace Talnetec.Glue.Mesh
 {
@@ -18,12 +19,20 @@ namespace Talnetec.Glue.Mesh
 			camera=Cameras[name];
 		}
 
-		/// time loopt van 0 tot 1 over de duur van het effect
+		/// time loopt van 0 tot 1 over de duur van het effect; de matrices van de camera blijven niet staan
 		public void Draw(double time)
 		{
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glPushMatrix();
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+			Gl.glPushMatrix();
 			camera.Apply(time);
 			foreach(Mesh mesh in Meshes)
 				mesh.Draw(time);
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glPopMatrix();
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+			Gl.glPopMatrix();
 		}
 
 		public void DestroyInternalDataKeepDisplayList()
