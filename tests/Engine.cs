@@ -80,9 +80,9 @@ namespace Talnetec.Tests
 		/// the colour drawn at a point given as a fraction of the window
 		public static byte[] Pixel(double x, double y)
 		{
-			byte[] rgba = new byte[4];
-			Gl.glReadPixels((int)(x * Core.Video.Width), (int)(y * Core.Video.Height), 1, 1, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, rgba);
-			return rgba;
+			byte[] rgb = new byte[3];
+			Gl.glReadPixels((int)(x * Core.Video.Width), (int)(y * Core.Video.Height), 1, 1, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, rgb);
+			return rgb;
 		}
 	}
 }

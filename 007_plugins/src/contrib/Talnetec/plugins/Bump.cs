@@ -70,7 +70,7 @@ namespace Talnetec.Effects
 					Gl.glBindTexture(Gl.GL_TEXTURE_2D, (int) texture.Id);
 					Gl.glEnable(Gl.GL_TEXTURE_2D);
 						
-					shader.SetUniform ("Texture1", 0);				
+					shader.SetUniform ("Texture1", 1);				
 	    				
 					Gl.glActiveTextureARB(Gl.GL_TEXTURE1_ARB);
 					Gl.glBindTexture(Gl.GL_TEXTURE_2D, (int) textureNormal.Id);
