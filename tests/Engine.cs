@@ -48,7 +48,7 @@ namespace Talnetec.Tests
 			using (ManualResetEvent done = new ManualResetEvent(false)) {
 				work.Add(delegate {
 					try { action(); }
-					catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+					catch (System.Exception e) { error = ExceptionDispatchInfo.Capture(e); }
 					done.Set();
 				});
 				done.WaitOne();

@@ -61,21 +61,21 @@ namespace Talnetec.Glue
 		private void mul()
 		{
 			match('*');
-			term();
+			factor();
 			myIL.Emit(OpCodes.Mul);
 		}
 
 		private void mod()
 		{
 			match('%');
-			term();
+			factor();
 			myIL.Emit(OpCodes.Rem);
 		}
 
 		private void div()
 		{
 			match('/');
-			term();
+			factor();
 			myIL.Emit(OpCodes.Div);
 		}
 
