@@ -32,13 +32,18 @@ namespace Talnetec.Tests
 			});
 		}
 
+		static Scene LoadScene()
+		{
+			Loader_xml loader = new Loader_xml();
+			loader.DataDir = "tests/data/";
+			return loader.Load("scene.xml");
+		}
+
 		[Fact]
 		public void ASceneSavedWithBinaryFormatterIsDrawnBySceneBin()
 		{
 			Engine.Run(delegate {
-				Loader_xml loader = new Loader_xml();
-				loader.DataDir = "tests/data/";
-				Scene scene = loader.Load("scene.xml");
+				Scene scene = LoadScene();
 				string file = Path.GetTempFileName();
 				using (FileStream stream = File.Create(file))
 					new BinaryFormatter().Serialize(stream, scene);
@@ -54,9 +59,7 @@ namespace Talnetec.Tests
 		public void TheLoaderReadsTheCamerasFog()
 		{
 			Engine.Run(delegate {
-				Loader_xml loader = new Loader_xml();
-				loader.DataDir = "tests/data/";
-				Camera camera = loader.Load("scene.xml").Cameras["Camera01"];
+				Camera camera = LoadScene().Cameras["Camera01"];
 				Assert.True(camera.FogEnabled);
 				Assert.Equal(new float[] { 0, 0, 1, 1 }, camera.FogColor);
 				Assert.Equal(0, camera.FogExponential);
