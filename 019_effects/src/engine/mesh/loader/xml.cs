@@ -400,12 +400,14 @@ namespace Talnetec.Mesh.Loader
 					Stream fstream=new FileStream(DataDir+filename,FileMode.Open);
 					GZipStream f=new GZipStream(fstream,CompressionMode.Decompress,false);
 					doc.Load(f);
+					f.Close();
 
 					
 					break;
 				default:
 					Stream ffstream=new FileStream(DataDir+filename,FileMode.Open);
 					doc.Load(ffstream);
+					ffstream.Close();
 					
 					break;
 			}
