@@ -27,11 +27,14 @@ namespace Talnetec.Tests
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
 			using (Process process = Process.Start(info)) {
+				var output = process.StandardOutput.ReadToEndAsync();
 				var errors = process.StandardError.ReadToEndAsync();
-				string output = process.StandardOutput.ReadToEnd();
-				Assert.True(process.WaitForExit(60000), "Talnetec.exe did not end");
+				bool ended = process.WaitForExit(60000);
+				if (!ended)
+					process.Kill();
+				Assert.True(ended, "Talnetec.exe did not end");
 				exitCode = process.ExitCode;
-				return output + errors.Result;
+				return output.Result + errors.Result;
 			}
 		}
 
