@@ -84,14 +84,17 @@ namespace Talnetec.Tests
 		}
 
 		[Fact]
-		public void BlurChangesItsTexturesPixels()
+		public void BlurMixesTheTexelsButKeepsTheirColours()
 		{
+			string lengths = Parameter("lengthX", "function", "128") + Parameter("lengthY", "function", "128");
 			Engine.Run(delegate {
-				Engine.Script("<textures><texture name='blurred'><filename>tests/data/checker.png</filename></texture></textures>" +
-					"<effects>" + Effect("Blur", Parameter("texture", "texture", "blurred") + Parameter("lengthX", "function", "128") + Parameter("lengthY", "function", "128")) + "</effects>");
+				Engine.Script("<textures><texture name='blurred'><filename>tests/data/checker.png</filename></texture><texture name='blue'><filename>tests/data/blue32.png</filename></texture></textures>" +
+					"<effects>" + Effect("Blur", Parameter("texture", "texture", "blurred") + lengths) + Effect("Blur", Parameter("texture", "texture", "blue") + lengths) + "</effects>");
 				uint[] before = Texels(Manager<Texture>.Get("blurred"));
+				uint[] blue = Texels(Manager<Texture>.Get("blue"));
 				Engine.DrawAt(5);
 				Assert.NotEqual(before, Texels(Manager<Texture>.Get("blurred")));
+				Assert.Equal(blue, Texels(Manager<Texture>.Get("blue")));
 			});
 		}
 
@@ -148,6 +151,20 @@ namespace Talnetec.Tests
 		public void MultiLayerAddsItsLayers()
 		{
 			Assert.Equal(new byte[] { 255, 0, 0 }, Draw(Effect("MultiLayer", Red), 5));
+		}
+
+		[Fact]
+		public void MultiLayerAfterKaleidoDrawsTheSameOnEveryFrame()
+		{
+			string effects = Effect("Kaleido", Red + Parameter("Facetten", "System.Int32", "6") + Parameter("alpha", "function", "0")) +
+				Effect("MultiLayer", Parameter("texture", "texture", "redblue") + Parameter("u", "function", "0") + Parameter("v", "function", "0"));
+			Engine.Run(delegate {
+				Engine.Script("<textures><texture name='redblue'><filename>tests/data/redblue.png</filename></texture></textures><effects>" + effects + "</effects>");
+				for (int frame = 0; frame < 2; frame++) {
+					Engine.DrawAt(5);
+					Assert.Equal(new byte[] { 255, 0, 0 }, Engine.Pixel(0.25, 0.5));
+				}
+			});
 		}
 
 		[Fact]

@@ -35,8 +35,8 @@ namespace Talnetec.Effects
             Rotation.SetVar(0,timer);
 			alpha.SetVar(0,timer);
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-			Gl.glOrtho(1.0,-1.0,1.0,-1.0,100.0,-100.0);	
             Gl.glPushMatrix();
+			Gl.glOrtho(1.0,-1.0,1.0,-1.0,100.0,-100.0);	
 		    Gl.glLoadIdentity();            
 			texture.Bind();   
 			Gl.glActiveTextureARB(Gl.GL_TEXTURE0_ARB);
