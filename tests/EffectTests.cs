@@ -1,5 +1,10 @@
+using System;
+using System.Collections;
+using System.Reflection;
 using Tao.OpenGl;
 using Talnetec.Glue;
+using Talnetec.Glue.Math3d;
+using Talnetec.Main;
 using Xunit;
 
 namespace Talnetec.Tests
@@ -88,13 +93,18 @@ namespace Talnetec.Tests
 		{
 			string lengths = Parameter("lengthX", "function", "128") + Parameter("lengthY", "function", "128");
 			Engine.Run(delegate {
-				Engine.Script("<textures><texture name='blurred'><filename>tests/data/checker.png</filename></texture><texture name='blue'><filename>tests/data/blue32.png</filename></texture></textures>" +
-					"<effects>" + Effect("Blur", Parameter("texture", "texture", "blurred") + lengths) + Effect("Blur", Parameter("texture", "texture", "blue") + lengths) + "</effects>");
+				Engine.Script("<textures><texture name='blurred'><filename>tests/data/checker.png</filename></texture><texture name='blue'><filename>tests/data/blue32.png</filename></texture>" +
+					"<texture name='stripe'><filename>tests/data/stripe1024.png</filename></texture></textures><effects>" + Effect("Blur", Parameter("texture", "texture", "blurred") + lengths) +
+					Effect("Blur", Parameter("texture", "texture", "blue") + lengths) + Effect("Blur", Parameter("texture", "texture", "stripe") + lengths) + "</effects>");
 				uint[] before = Texels(Manager<Texture>.Get("blurred"));
 				uint[] blue = Texels(Manager<Texture>.Get("blue"));
 				Engine.DrawAt(5);
 				Assert.NotEqual(before, Texels(Manager<Texture>.Get("blurred")));
 				Assert.Equal(blue, Texels(Manager<Texture>.Get("blue")));
+				// 1024 by 1024, black with a white first column: the second column takes from it, the first keeps its texels
+				uint[] stripe = Texels(Manager<Texture>.Get("stripe"));
+				Assert.NotEqual(0xff000000, stripe[1024 + 1]);
+				Assert.Equal(0xffffffff, stripe[2 * 1024]);
 			});
 		}
 
@@ -173,6 +183,26 @@ namespace Talnetec.Tests
 			AssertRedInTheMiddle("Particle", Parameter("texture", "texture", "white") + Parameter("gradient", "texture", "red") + Parameter("Mode", "System.String", "add") +
 				Parameter("x", "function", "0") + Parameter("y", "function", "0") + Parameter("z", "function", "0") + Parameter("Velocity", "System.Double", "0") +
 				Parameter("VelocityVar", "System.Double", "0") + Parameter("Size", "System.Double", "50") + Parameter("Life", "System.Double", "1000"));
+		}
+
+		[Fact]
+		public void AParticlesLifeAndSpeedVaryToBothSides()
+		{
+			// a life of 1000 +- 900 ms (each new particle's first life is cut short at random) and a speed of 1 +- 0.5
+			Engine.Run(delegate {
+				Engine.Script("<effects>" + Effect("Particle", Parameter("texture", "texture", "white") + Parameter("gradient", "texture", "red") + Parameter("Number", "System.Double", "100") +
+					Parameter("Life", "System.Double", "1000") + Parameter("LifeVar", "System.Double", "1800") + Parameter("Velocity", "System.Double", "1") + Parameter("VelocityVar", "System.Double", "1")) + "</effects>");
+				Engine.DrawAt(5);
+				Effect particle = Core.EffectManager.Effects[0];
+				double longest = 0, fastest = 0;
+				foreach (object part in (IEnumerable)particle.GetType().GetField("partlist", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(particle)) {
+					longest = Math.Max(longest, ((TimeSpan)part.GetType().GetField("Ttl").GetValue(part)).TotalMilliseconds);
+					Vertex direction = (Vertex)part.GetType().GetField("Direction").GetValue(part);
+					fastest = Math.Max(fastest, Math.Sqrt(direction.X * direction.X + direction.Y * direction.Y + direction.Z * direction.Z));
+				}
+				Assert.True(longest > 1000, "no particle lives longer than 1000 ms");
+				Assert.True(fastest > 1, "no particle is faster than 1");
+			});
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using Tao.OpenGl;
 using Tao.Sdl;
 using Talnetec.Main;
 using Talnetec.Video;
@@ -36,6 +37,36 @@ namespace Talnetec.Tests
 			} finally {
 				KeyBoard.KeyDown -= seek;
 			}
+		}
+
+		[Fact]
+		public void TheEndOfTheTrackIsFlaggedAndQuits()
+		{
+			Engine.Run(delegate {
+				Engine.DrawAt(4.8); // the track is 5 s long
+				for (int wait = 0; wait < 60 && !Core.Music.Einde(); wait++)
+					System.Threading.Thread.Sleep(50);
+				Assert.True(Core.Music.Einde());
+				Assert.True(Core.Video.Quit);
+				Core.Video.Quit = false;
+			});
+		}
+
+		[Fact]
+		public void ANewWidthOrHeightResizesTheWindow()
+		{
+			Engine.Run(delegate {
+				int width = Core.Video.Width, height = Core.Video.Height;
+				int[] narrow = new int[4], small = new int[4];
+				Core.Video.Width = width / 2;
+				Gl.glGetIntegerv(Gl.GL_VIEWPORT, narrow);
+				Core.Video.Height = height / 2;
+				Gl.glGetIntegerv(Gl.GL_VIEWPORT, small);
+				Core.Video.Width = width;
+				Core.Video.Height = height;
+				Assert.Equal(new int[] { 0, 0, width / 2, height }, narrow);
+				Assert.Equal(new int[] { 0, 0, width / 2, height / 2 }, small);
+			});
 		}
 
 		static void Push(Sdl.SDL_Event e)

@@ -18,6 +18,9 @@ namespace Talnetec.Tests
 			quarter.LoadEuler(0, 0, Math.PI / 2);
 			AssertVertex(0, 1, 0, quarter.ToMatrix() * new Vertex(1, 0, 0));
 			Assert.Equal(Math.PI / 2, quarter.Euler.X, 9);
+			Quaternion third = new Quaternion();
+			third.LoadEuler(0, 0, 2 * Math.PI / 3);
+			Assert.Equal(2 * Math.PI / 3, third.Euler.X, 9);
 
 			Matrix axes = new Matrix();
 			axes.Load3dsToOpenGL();

@@ -24,6 +24,19 @@ namespace Talnetec.Tests
 		}
 
 		[Fact]
+		public void AShaderKeepsItsLinesFromAFileOrAString()
+		{
+			string file = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllText(file, "#define POSITION ftransform()\nvoid main() { gl_Position = POSITION; }\n");
+			Engine.Run(delegate {
+				Shader shader = new Shader("lines");
+				shader.SetVertex(file);
+				shader.SetFragmentByString("#define RED vec4(1.0, 0.0, 0.0, 1.0)\nvoid main() { gl_FragColor = RED; }");
+				shader.Build();
+			});
+		}
+
+		[Fact]
 		public void AShaderReportsACompileError()
 		{
 			Engine.Run(delegate {

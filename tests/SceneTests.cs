@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Talnetec.Tests
 {
-	/// tests/data/scene.xml: a red quad in front of Camera01, moving from the left (timer 0) to the right (timer 1)
+	/// tests/data/scene.xml: a red quad in front of Camera01, moving from the left (timer 0) to the right (timer 1), its keys unevenly
+	/// spaced; Camera02's target has the same keys; the material "plain" has no lightmap
 	public class SceneTests
 	{
 		static void AssertQuadAt(double x, double empty)
@@ -15,20 +16,35 @@ namespace Talnetec.Tests
 			Assert.Equal(0, Engine.Pixel(empty, 0.5)[0]);
 		}
 
+		static void Script(string filename, string camera)
+		{
+			Engine.Script("<effects><effect type='XmlMeshEffect' name='scene' start='0' stop='1000'>" +
+				"<parameter name='filename' type='System.String' value='" + filename + "'/>" +
+				"<parameter name='rootDirectory' type='System.String' value='tests/data/'/>" +
+				"<parameter name='camera' type='System.String' value='" + camera + "'/></effect></effects>");
+		}
+
 		[Theory]
 		[InlineData("scene.xml")]
 		[InlineData("scene.xml.gz")]
 		public void AnXmlSceneMovesOverTheEffectsSpan(string filename)
 		{
 			Engine.Run(delegate {
-				Engine.Script("<effects><effect type='XmlMeshEffect' name='scene' start='0' stop='1000'>" +
-					"<parameter name='filename' type='System.String' value='" + filename + "'/>" +
-					"<parameter name='rootDirectory' type='System.String' value='tests/data/'/>" +
-					"<parameter name='camera' type='System.String' value='Camera01'/></effect></effects>");
+				Script(filename, "Camera01");
 				Engine.DrawAt(0.5);
 				AssertQuadAt(0.32, 0.68);
 				Engine.DrawAt(999.5);
 				AssertQuadAt(0.68, 0.32);
+			});
+		}
+
+		[Fact]
+		public void ACameraLooksAtItsTargetAtTheTargetsKeyTimes()
+		{
+			Engine.Run(delegate {
+				Script("scene.xml", "Camera02");
+				Engine.DrawAt(250);
+				AssertQuadAt(0.5, 0.1);
 			});
 		}
 
@@ -52,6 +68,12 @@ namespace Talnetec.Tests
 					"<parameter name='filename' type='System.String' value='" + file + "'/></effect></effects>");
 				Engine.DrawAt(0.5);
 				AssertQuadAt(0.32, 0.68);
+
+				using (FileStream stream = File.OpenRead(file)) {
+					Scene copy = (Scene)new BinaryFormatter().Deserialize(stream);
+					Assert.Equal("red", copy.Materials["red"].Name);
+					Assert.Null(copy.Materials["plain"].Lightmap);
+				}
 			});
 		}
 

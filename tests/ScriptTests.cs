@@ -21,9 +21,9 @@ namespace Talnetec.Tests
 			string included = Temporary("<script><effects><effect type='Layer' name='included' start='0' stop='1'/></effects></script>");
 			string file = Temporary("<script>" +
 				"<module><filename>data/effects/Talnetec.Effects.dll</filename></module>" +
-				"<textures><texture name='script-file'><resize-filter/><filename>tests/data/red.png</filename></texture>" +
+				"<textures><!-- comments --><texture name='script-file'><resize-filter/><!-- in a texture --><filename>tests/data/red.png</filename></texture>" +
 				"<texture name='script-target'><size width='32' height='16'/></texture></textures>" +
-				"<shaders><shader name='script-shader' vertex='data/pixelshaders/blur.vertex' fragment='data/pixelshaders/blur.fragment'/></shaders>" +
+				"<shaders><!-- and the shaders --><shader name='script-shader' vertex='data/pixelshaders/blur.vertex' fragment='data/pixelshaders/blur.fragment'/></shaders>" +
 				"<effects><effect type='Kaleido' name='kaleido' start='1' stop='2.5'><!-- a comment -->" +
 				"<parameter name='Rotation' type='function' value='t*2'/><parameter name='texture' type='texture' value='script-file'/>" +
 				"<parameter name='Facetten' type='System.Int32' value='5'/><parameter name='timer' type='System.Double' value='0.25'/>" +

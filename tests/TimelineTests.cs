@@ -34,7 +34,7 @@ namespace Talnetec.Tests
 		[Fact]
 		public void AnEffectIsDrawnIntoItsRenderTargetWhichALaterEffectShows()
 		{
-			// the first effect draws a red square right of the centre, into the target and on the screen;
+			// the first effect draws a red square right of the centre into the target, not on the screen;
 			// the second draws the target moved left, so that only the target's square can be red at the centre
 			Engine.Run(delegate {
 				Engine.Script("<textures><texture name='target-red'><filename>tests/data/red.png</filename></texture>" +
@@ -46,7 +46,7 @@ namespace Talnetec.Tests
 					"<parameter name='alpha' type='function' value='1'/><parameter name='x' type='function' value='-0.5'/></effect></effects>");
 				Engine.DrawAt(5);
 				Assert.Equal(Red, Engine.Pixel(0.5, 0.5));
-				Assert.Equal(Red, Engine.Pixel(0.75, 0.5));
+				Assert.Equal(Black, Engine.Pixel(0.75, 0.5));
 				Assert.Equal(Black, Engine.Pixel(0.5, 0.8));
 			});
 		}

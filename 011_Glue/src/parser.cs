@@ -324,10 +324,10 @@ namespace Talnetec.Glue
 			AppDomain current_domain = System.Threading.Thread.GetDomain();
 			AssemblyName name = new AssemblyName();
 			name.Name = "DynamicParserAssembly";
-			AssemblyBuilder assemblyBuilder = current_domain.DefineDynamicAssembly (name,AssemblyBuilderAccess.Run);
+			AssemblyBuilder assemblyBuilder = current_domain.DefineDynamicAssembly (name,AssemblyBuilderAccess.RunAndCollect);
 			ModuleBuilder moduleBuilder = assemblyBuilder.DefineDynamicModule ("DynamicParserAssembly");
 			TypeBuilder typeBuilder = moduleBuilder.DefineType ("DynamicParserAssembly",TypeAttributes.Public);
-			field_vars = typeBuilder.DefineField ("variables",typeof (System.Collections.Hashtable),FieldAttributes.Private);
+			field_vars = typeBuilder.DefineField ("variables",typeof (double[]),FieldAttributes.Private);
 			field_sample = typeBuilder.DefineField ("sample",typeof (System.Collections.Hashtable),FieldAttributes.Public);
 			ConstructorBuilder cb = typeBuilder.DefineConstructor (MethodAttributes.Public,CallingConventions.Standard,null);
 			conIL = cb.GetILGenerator();

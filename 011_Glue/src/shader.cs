@@ -79,7 +79,7 @@ namespace Talnetec.Glue
 		//   load shaders from file
 		// --------------------------
 
-		// read an input file and return a 0 terminated array of it's lines
+		// read an input file and return an array of it's lines, each ending in a newline
 		private string[] readFile (string filename)
 		{
 			ArrayList all = new ArrayList ();
@@ -90,7 +90,7 @@ namespace Talnetec.Glue
 				while ((l =tr.ReadLine()) != null)
 				{
 					l = Regex.Replace (l,@"//.*$","");
-					l+="\0";
+					l+="\n";
 					all.Add (l);
 				}
 			}
@@ -101,7 +101,7 @@ namespace Talnetec.Glue
 		public void SetVertexByString (string data)
 		{
 			handle_vert = Gl.glCreateShaderObjectARB(Gl.GL_VERTEX_SHADER_ARB);
-			string [] vsdata = data.Split ('\n');
+			string [] vsdata = Regex.Split (data, "(?<=\n)");
 			Gl.glShaderSourceARB(handle_vert,vsdata.Length,vsdata,null);
 			Gl.glCompileShaderARB(handle_vert);                                           
 
@@ -153,7 +153,7 @@ namespace Talnetec.Glue
 		public void SetFragmentByString (string data)
 		{
 			handle_frag = Gl.glCreateShaderObjectARB(Gl.GL_FRAGMENT_SHADER_ARB);
-			string [] fsdata = data.Split ('\n');
+			string [] fsdata = Regex.Split (data, "(?<=\n)");
 			Gl.glShaderSourceARB(handle_frag,fsdata.Length,fsdata,null);
 			Gl.glCompileShaderARB(handle_frag);                                           
 

@@ -68,6 +68,11 @@ namespace Talnetec.Glue
 				} else {
 					Gl.glDeleteTextures (1,ref Id);
 				}
+				if (isTarget) {
+					Gl.glDeleteFramebuffersEXT (1,ref fb);
+					Gl.glDeleteRenderbuffersEXT (1,ref depth_rb);
+					isTarget = false;
+				}
 				Active = false;
 			}
 		}
@@ -180,6 +185,7 @@ namespace Talnetec.Glue
 				format = Gl.GL_RGBA;
 				break;
 			default : 
+				Sdl.SDL_FreeSurface(ptr);
 				throw new Exception ("bits per pixel "+ pxl.BitsPerPixel + " not suppooeruto");
 			}
 

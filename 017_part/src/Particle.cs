@@ -114,7 +114,8 @@ namespace Talnetec.Effects
         /// </summary>
         ~Particle()
         {
-            Console.WriteLine("Particle deinit called");
+            if (!Environment.HasShutdownStarted) // at the program's end the console may already be closed
+                Console.WriteLine("Particle deinit called");
         }
 
         private Part setParticle(Part pp)
@@ -126,20 +127,20 @@ namespace Talnetec.Effects
             double x = rnd.NextDouble() - 0.5;
             double y = rnd.NextDouble() - 0.5;
             double z = rnd.NextDouble() - 0.5;
-            pp.Direction = new Vertex(x, y, z).Normalize() * ((-0.5 + 0.5 * rnd.NextDouble()) * VelocityVar + Velocity);
+            pp.Direction = new Vertex(x, y, z).Normalize() * ((-0.5 + rnd.NextDouble()) * VelocityVar + Velocity);
 
             // The lifetime of the particle
-            pp.Ttl = TimeSpan.FromMilliseconds(Life + LifeVar * (-0.5 + 0.5 * rnd.NextDouble()));
-            // Just to make sure the ttl is not 0, won't go quite well with the system
-            if (pp.Ttl.Ticks == 0)
+            pp.Ttl = TimeSpan.FromMilliseconds(Life + LifeVar * (-0.5 + rnd.NextDouble()));
+            // Just to make sure the ttl is above 0, won't go quite well with the system
+            if (pp.Ttl.Ticks <= 0)
             {
                 pp.Ttl = TimeSpan.FromMilliseconds(1);
             }
             pp.Death = DateTime.Now + pp.Ttl;
             
             // The rotation and size variation
-            pp.Spin = Spin + (-0.5 + 0.5 * rnd.NextDouble()) * SpinVar;
-            pp.Size = Size + (-0.5 + 0.5 * rnd.NextDouble()) * SizeVar;
+            pp.Spin = Spin + (-0.5 + rnd.NextDouble()) * SpinVar;
+            pp.Size = Size + (-0.5 + rnd.NextDouble()) * SizeVar;
             
             return pp;
         }
@@ -232,10 +233,10 @@ namespace Talnetec.Effects
             // Draw all particles and check if they have died. Make that particle again with new settings
             foreach (Part p in partlist)
             {
-                s.SetUniform("time", (float) (1 - p.Age));
-
                 if (p.Death < DateTime.Now)
                     setParticle(p);
+
+                s.SetUniform("time", (float) (1 - p.Age));
 
                 Gl.glPushMatrix();
 

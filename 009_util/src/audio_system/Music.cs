@@ -14,7 +14,8 @@ namespace Talnetec.Main
 
 		public Music()
 		{
-			SdlMixer.Mix_HookMusicFinished(new SdlMixer.MusicFinishedDelegate(called));
+			mfd = new SdlMixer.MusicFinishedDelegate(called);
+			SdlMixer.Mix_HookMusicFinished(mfd);
 			einde = false;
 
 			Sdl.SDL_Init(Sdl.SDL_INIT_AUDIO);
@@ -71,10 +72,14 @@ namespace Talnetec.Main
 			get{return  DateTime.Now - start;}
 		}
 		
+		// the loaded track, and the hook that SDL_mixer calls at its end (kept here, out of the collector's reach)
+		IntPtr hand;
+		SdlMixer.MusicFinishedDelegate mfd;
+
 		//starting the music
 		public void Play(String fileName) {
-			IntPtr hand = SdlMixer.Mix_LoadMUS(fileName);
-			SdlMixer.MusicFinishedDelegate mfd = new SdlMixer.MusicFinishedDelegate(MusicFinished);
+			hand = SdlMixer.Mix_LoadMUS(fileName);
+			mfd = new SdlMixer.MusicFinishedDelegate(MusicFinished);
 			SdlMixer.Mix_HookMusicFinished(mfd);
 
 			start = DateTime.Now;
@@ -92,6 +97,7 @@ namespace Talnetec.Main
 		public void Stop()// stopping music
 		{
 			SdlMixer.Mix_HaltMusic();
+			SdlMixer.Mix_FreeMusic(hand);
 			SdlMixer.Mix_CloseAudio();
 		}
 
@@ -99,6 +105,7 @@ namespace Talnetec.Main
 		public void MusicFinished()// signal that music is finished (else will quit with very weird error message)
 		{
 			Console.WriteLine("Music stop");
+			einde = true;
 			Core.Video.Quit = true;
 		}
 

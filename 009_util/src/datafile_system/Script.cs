@@ -41,6 +41,7 @@ namespace Talnetec.Main
 					/// `shaders` - section for shaders
 					case "shaders":
 					foreach(XmlNode res in node.ChildNodes) {
+						if(res.NodeType == XmlNodeType.Comment) continue;
 						Shader shader= new Shader(res.Attributes.GetNamedItem("name").InnerText);
 	
 						shader.SetVertex(res.Attributes.GetNamedItem("vertex").InnerText);
@@ -78,7 +79,8 @@ namespace Talnetec.Main
 					/// `texture` - tag to declare what kinds of textures are loaded in the demo
 					case "textures":
 						foreach(XmlNode res in node.ChildNodes) {
-							LoadTexture(res);
+							if(res.NodeType != XmlNodeType.Comment)
+								LoadTexture(res);
 						}
 						break;
 
@@ -196,6 +198,9 @@ namespace Talnetec.Main
 
 			foreach(XmlNode node in rootNode.ChildNodes) {
 				switch(node.Name) {
+					case "#comment":
+					break;
+
 					//Multipass xml stuff, does not apply for this demo 
 					case "resize-filter":
 

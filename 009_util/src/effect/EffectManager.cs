@@ -172,7 +172,7 @@ namespace Talnetec.Main
 			Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
 
 			foreach(Effect effect in this.Effects) {
-				if(effect.Visable(timediff)) {
+				if(effect.RenderTarget == null && effect.Visable(timediff)) {
 					Gl.glPushAttrib(Gl.GL_ALL_ATTRIB_BITS);
 					Draw(effect);
 					Gl.glPopAttrib();
@@ -231,7 +231,7 @@ namespace Talnetec.Main
 				console.Write("type : " + type);
 				if(type.IsSubclassOf(typeof(Effect))) {
 					console.WriteLine("adding effect: " + type);
-					effect_types.Add(type.Name, type);
+					effect_types[type.Name] = type;
 				}
 				
 			}

@@ -20,18 +20,22 @@ namespace Talnetec.Glue
 
 		protected Material(SerializationInfo info, StreamingContext context)
 		{
+			Name = info.GetString("Name");
 			string diffuseName = info.GetString("Diffuse");
-			Diffuse = TextureManager.LoadTexture(diffuseName, diffuseName);
+			if (diffuseName != null)
+				Diffuse = TextureManager.LoadTexture(diffuseName, diffuseName);
 
 			string lightmapName = info.GetString("Lightmap");
-			Lightmap = TextureManager.LoadTexture(lightmapName, lightmapName);
+			if (lightmapName != null)
+				Lightmap = TextureManager.LoadTexture(lightmapName, lightmapName);
 			
 		}
 
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue("Diffuse", Diffuse.Filename);
-			info.AddValue("Lightmap", Lightmap.Filename);
+			info.AddValue("Name", Name);
+			info.AddValue("Diffuse", Diffuse == null ? null : Diffuse.Filename);
+			info.AddValue("Lightmap", Lightmap == null ? null : Lightmap.Filename);
 			
 		}
 

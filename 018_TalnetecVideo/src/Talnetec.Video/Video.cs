@@ -19,8 +19,9 @@ namespace Talnetec.Video
 			}
 			set
 			{
+				bool resizing = (width != value) && (width != 0) && (height != 0);
 				width = value;
-				if ((width != value) && (width != 0) && (height != 0))
+				if (resizing)
 					resize();
 			}
 		}
@@ -35,8 +36,9 @@ namespace Talnetec.Video
 			}
 			set
 			{
+				bool resizing = (height != value) && (width != 0) && (height != 0);
 				height = value;
-				if ((height != value) && (width != 0) && (height != 0))
+				if (resizing)
 					resize();
 			}
 		}
@@ -200,7 +202,8 @@ namespace Talnetec.Video
 		~VideoSdl ()
 		{
 			Dispose();
-			Console.WriteLine("video destructor called");
+			if (!Environment.HasShutdownStarted) // at the program's end the console may already be closed
+				Console.WriteLine("video destructor called");
 		}
 		
 		public void Dispose ()

@@ -21,7 +21,8 @@ namespace Talnetec.Video
 		~VideoWin32 ()
 		{
 			Dispose();
-			Console.WriteLine("videowin32 destructor called");
+			if (!Environment.HasShutdownStarted) // at the program's end the console may already be closed
+				Console.WriteLine("videowin32 destructor called");
 		}
 		
 		public void Dispose ()

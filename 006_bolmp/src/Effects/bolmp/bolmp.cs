@@ -13,7 +13,8 @@ namespace Talnetec.Effects
 
 		~bolmp()
 		{
-			System.Console.WriteLine("deinit called");
+			if (!System.Environment.HasShutdownStarted) // at the program's end the console may already be closed
+				System.Console.WriteLine("deinit called");
 		}
 
 		public override void Init()

@@ -69,9 +69,9 @@ namespace Talnetec.Glue.Math3d
 			get
 			{
 				Vertex v=new Vertex();
-				v.X=Math.Atan( 2*(W*Z - X*Y) / (W*W+X*X-Y*Y-Z*Z) );
+				v.X=Math.Atan2( 2*(W*Z - X*Y), (W*W+X*X-Y*Y-Z*Z) );
 				v.Y=Math.Asin(2*(W*Y+X*Z));
-				v.Z=Math.Atan(2*(W*X-Y*Z)/(W*W-X*X-Y*Y+Z*Z)); 
+				v.Z=Math.Atan2(2*(W*X-Y*Z),(W*W-X*X-Y*Y+Z*Z)); 
 				return v;
 			}
 			set { throw new Exception("Not implemented"); }

@@ -31,14 +31,14 @@ namespace Talnetec.Effects
 		    Loader_xml  m=new Loader_xml();
 			m.DataDir=rootDirectory;
 		    if(Manager<Scene>.ContainsKey(full_filename)){
-		    	mesh3d=Manager<Scene>.Get(filename);
+		    	mesh3d=Manager<Scene>.Get(full_filename);
 		    	return;
 		    }
 		    start=DateTime.Now;
 			mesh3d=m.Load(filename);
 			Manager<Scene>.Add(full_filename,mesh3d);
 		    	mesh3d.DestroyInternalDataKeepDisplayList();
-			Manager<Scene>.Add(filename,mesh3d);
+			Manager<Scene>.Set(filename,mesh3d);
 		}
 		
 	    public override object Draw()

@@ -31,13 +31,15 @@ namespace Talnetec.Effects
 			int height;
 			Gl.glGetTexLevelParameteriv(Gl.GL_TEXTURE_2D, 0, Gl.GL_TEXTURE_WIDTH, out width);
 			Gl.glGetTexLevelParameteriv(Gl.GL_TEXTURE_2D, 0, Gl.GL_TEXTURE_HEIGHT, out height);
+			if (data.Length < width * height)
+				data = new uint[width * height];
 			Gl.glGetTexImage(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_INT_8_8_8_8, data);
 			
 			short lX = System.Convert.ToInt16(lengthX.Calculate());
 																   
 			int lY = System.Convert.ToInt32(lengthY.Calculate());
 			
-			int i = width;
+			int i = width - 1;
 			for(int y=1; y < height; y++)
 			{
 					i++;

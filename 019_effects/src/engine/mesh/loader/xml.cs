@@ -201,10 +201,12 @@ namespace Talnetec.Mesh.Loader
 				string target_name=node.SelectSingleNode("Target").Attributes["name"].Value;
 				List<Vertex> targetnode=targets[target_name];
 			
+				XmlNodeList keys=node.SelectNodes("/Scene/Targets/Target[@name='"+target_name+"']/Position/Anim/Position_XYZ/Key");
 				int k=0;
 				foreach(Vertex pos in targetnode)
 				{
-					c.Path.AddLookat(k,pos);
+					String time=k<keys.Count ? keys[k].Attributes["time"].Value : "0f";
+					c.Path.AddLookat(double.Parse(time.Substring(0,time.Length-1))/fps,pos);
 					k++;
 				}
 				
@@ -397,17 +399,15 @@ namespace Talnetec.Mesh.Loader
 			{
 				case ".gz":
 					// unzip file as we read it
-					Stream fstream=new FileStream(DataDir+filename,FileMode.Open);
-					GZipStream f=new GZipStream(fstream,CompressionMode.Decompress,false);
-					doc.Load(f);
-					f.Close();
+					using(Stream fstream=new FileStream(DataDir+filename,FileMode.Open))
+					using(GZipStream f=new GZipStream(fstream,CompressionMode.Decompress,false))
+						doc.Load(f);
 
 					
 					break;
 				default:
-					Stream ffstream=new FileStream(DataDir+filename,FileMode.Open);
-					doc.Load(ffstream);
-					ffstream.Close();
+					using(Stream ffstream=new FileStream(DataDir+filename,FileMode.Open))
+						doc.Load(ffstream);
 					
 					break;
 			}
