@@ -79,8 +79,8 @@ namespace Talnetec.Main
 					/// `texture` - tag to declare what kinds of textures are loaded in the demo
 					case "textures":
 						foreach(XmlNode res in node.ChildNodes) {
-							if(res.NodeType != XmlNodeType.Comment)
-								LoadTexture(res);
+							if(res.NodeType == XmlNodeType.Comment) continue;
+							LoadTexture(res);
 						}
 						break;
 
