@@ -30,12 +30,12 @@ namespace Talnetec.Main
 
 			GlErrors = new Dictionary<int, string>();
 
-			GlErrors.Add(1280, "GL_INVALID_ENUM");
-			GlErrors.Add(1281, "GL_INVALID_VALUE");
-			GlErrors.Add(1282, "GL_INVALID_OPERATION");
-			GlErrors.Add(1283, "GL_STACK_OVERFLOW");
-			GlErrors.Add(1284, "GL_STACK_UNDERFLOW");
-			GlErrors.Add(1285, "GL_OUT_OF_MEMORY");
+			GlErrors.Add(Gl.GL_INVALID_ENUM, "GL_INVALID_ENUM");
+			GlErrors.Add(Gl.GL_INVALID_VALUE, "GL_INVALID_VALUE");
+			GlErrors.Add(Gl.GL_INVALID_OPERATION, "GL_INVALID_OPERATION");
+			GlErrors.Add(Gl.GL_STACK_OVERFLOW, "GL_STACK_OVERFLOW");
+			GlErrors.Add(Gl.GL_STACK_UNDERFLOW, "GL_STACK_UNDERFLOW");
+			GlErrors.Add(Gl.GL_OUT_OF_MEMORY, "GL_OUT_OF_MEMORY");
 
 			ResetTimer();
 		}

@@ -230,7 +230,7 @@ namespace Talnetec.Video
 
 			Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_ALPHA_SIZE,8);
 			Sdl.SDL_SetVideoMode(Width, Height, 0, flags);
-			Sdl.SDL_ShowCursor(0);
+			Sdl.SDL_ShowCursor(Sdl.SDL_DISABLE);
 
 			VideoSdl.glVersion = Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_VERSION);
 			VideoSdl.videoCard = Tao.OpenGl.Gl.glGetString(Tao.OpenGl.Gl.GL_RENDERER);
@@ -265,7 +265,7 @@ namespace Talnetec.Video
 						Resize(sdle.resize.w, sdle.resize.h);
 						break;
 					case Sdl.SDL_KEYDOWN:
-						if (sdle.key.keysym.sym== ((int)'\x1b'))
+						if (sdle.key.keysym.sym == Sdl.SDLK_ESCAPE)
 						{
 							Quit = true;
 						}

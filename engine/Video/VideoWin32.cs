@@ -39,7 +39,7 @@ namespace Talnetec.Video
 		/// </summary>
 		private void onkeydown(object obj, System.Windows.Forms.KeyEventArgs args){
 			int k = args.KeyValue;
-			if (!args.Shift && (args.KeyValue>=65 && args.KeyValue<=90))
+			if (!args.Shift && (args.KeyCode>=System.Windows.Forms.Keys.A && args.KeyCode<=System.Windows.Forms.Keys.Z))
 				k+=32;
 			if (args.KeyCode == System.Windows.Forms.Keys.Escape)
 				Quit = true;
