@@ -86,7 +86,7 @@ namespace Talnetec.Effects {
 			Gl.glPopMatrix();
 			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glPopMatrix();
-			return (object)0;
+			return 0;
 		}
 	}
 

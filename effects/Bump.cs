@@ -62,18 +62,18 @@ namespace Talnetec.Effects
 				Gl.glTranslated(x.Calculate(), y.Calculate(), 0);
 				Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_ACCUM_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
 				
-				Gl.glBindTexture(Gl.GL_TEXTURE_2D, (int) texture.Id);
+				Gl.glBindTexture(Gl.GL_TEXTURE_2D, texture.Id);
 				shader.Bind();
 					shader.SetUniform("Texture0", 0);
 					
 					Gl.glActiveTextureARB(Gl.GL_TEXTURE0_ARB);
-					Gl.glBindTexture(Gl.GL_TEXTURE_2D, (int) texture.Id);
+					Gl.glBindTexture(Gl.GL_TEXTURE_2D, texture.Id);
 					Gl.glEnable(Gl.GL_TEXTURE_2D);
 						
 					shader.SetUniform ("Texture1", 1);				
 	    				
 					Gl.glActiveTextureARB(Gl.GL_TEXTURE1_ARB);
-					Gl.glBindTexture(Gl.GL_TEXTURE_2D, (int) textureNormal.Id);
+					Gl.glBindTexture(Gl.GL_TEXTURE_2D, textureNormal.Id);
 					Gl.glEnable(Gl.GL_TEXTURE_2D);
 					
 					Gl.glMatrixMode(Gl.GL_MODELVIEW);

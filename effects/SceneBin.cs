@@ -31,9 +31,8 @@ namespace Talnetec.Effects
         public override void
         Init()
         {
-            string name = filename;
-            if (Manager<Scene>.ContainsKey(name))
-                mesh3d = Manager<Scene>.Get(name);
+            if (Manager<Scene>.ContainsKey(filename))
+                mesh3d = Manager<Scene>.Get(filename);
             if (mesh3d == null)
             {
                 FileStream stream = new FileStream(filename, FileMode.Open);
@@ -50,7 +49,7 @@ namespace Talnetec.Effects
                 {
                     stream.Close();
                 }
-                Manager<Scene>.Add(name, mesh3d);
+                Manager<Scene>.Add(filename, mesh3d);
             }
             start = DateTime.Now;
         }

@@ -79,9 +79,7 @@ namespace Talnetec.Glue
 			FieldInfo fi = classtype.GetField(key);
 			if (fi == null)
 				throw new Exception(classtype + " does not have the parameter: \"" + key + "\"");
-			T value;
-			value = (T)fi.GetValue(this);
-			return value;
+			return (T)fi.GetValue(this);
 
 		}
 

@@ -109,9 +109,7 @@ namespace Talnetec.Glue
 
 		public void SetVar (int index, double a)
 		{
-			Type t = parseType;
-			
-			t.InvokeMember("setVar",
+			parseType.InvokeMember("setVar",
 			               BindingFlags.InvokeMethod,null,parse,
 			               new object [2]{
 				index,a
@@ -122,9 +120,7 @@ namespace Talnetec.Glue
 		{
 			foreach (object item in a) {
 			}
-			Type t = parseType;
-			
-			t.InvokeMember("setSample",
+			parseType.InvokeMember("setSample",
 			               BindingFlags.InvokeMethod,null,parse,
 			               new object [1]{
 				a
@@ -332,7 +328,7 @@ namespace Talnetec.Glue
 			ConstructorBuilder cb = typeBuilder.DefineConstructor (MethodAttributes.Public,CallingConventions.Standard,null);
 			conIL = cb.GetILGenerator();
 			conIL.Emit(OpCodes.Ldarg_0);
-			conIL.Emit(OpCodes.Ldc_I4,  (int)255);
+			conIL.Emit(OpCodes.Ldc_I4,  255);
 			conIL.Emit(OpCodes.Newarr,  typeof(double));
 			conIL.Emit(OpCodes.Stfld,   field_vars);
 			conIL.Emit(OpCodes.Ret);

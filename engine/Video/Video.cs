@@ -155,7 +155,7 @@ namespace Talnetec.Video
 			Gl.glBegin(Gl.GL_LINES);
 			int i;
 			for (i=0;i<21;i++) {
-				double pos = 100*((double)i/maxFps);
+				double pos = 100*(i/maxFps);
 				if (i%10==0)
 					Gl.glColor3d(0.5,0.5,0.5);
 				else
@@ -170,8 +170,7 @@ namespace Talnetec.Video
 			Gl.glBegin(Gl.GL_LINE_STRIP);
 			Gl.glColor3d(0.3,0.3,1.0);
 			foreach (double t in times) {
-				double t2=(double)t;
-				double y=10*(t2/maxFps);
+				double y=10*(t/maxFps);
 				Gl.glVertex3d(x,y,0);
 				x+=xInc;
 			}
