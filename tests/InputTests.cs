@@ -43,8 +43,9 @@ namespace Talnetec.Tests
 		public void TheEndOfTheTrackIsFlaggedAndQuits()
 		{
 			Engine.Run(delegate {
+				Core.Video.Quit = false; // an earlier track's end may have set it, and the end flag too
 				Engine.DrawAt(4.8); // the track is 5 s long
-				for (int wait = 0; wait < 60 && !Core.Music.Einde(); wait++)
+				for (int wait = 0; wait < 60 && !Core.Video.Quit; wait++)
 					System.Threading.Thread.Sleep(50);
 				Assert.True(Core.Music.Einde());
 				Assert.True(Core.Video.Quit);
