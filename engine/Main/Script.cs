@@ -123,13 +123,13 @@ namespace Talnetec.Main
 			}
 		}
 
-		public Material LoadMaterial(XmlNode nodeList) {
-			string matName = nodeList.Attributes.GetNamedItem("name").InnerText;
-			string shaderName = nodeList.Attributes.GetNamedItem("shader").InnerText;
+		public Material LoadMaterial(XmlNode rootNode) {
+			string matName = rootNode.Attributes.GetNamedItem("name").InnerText;
+			string shaderName = rootNode.Attributes.GetNamedItem("shader").InnerText;
 
 			Material mat = new Material(matName);
 
-			foreach(XmlNode node in nodeList.ChildNodes) {
+			foreach(XmlNode node in rootNode.ChildNodes) {
 				switch(node.Name) {
 					case "parameter":
 					break;
@@ -143,23 +143,22 @@ namespace Talnetec.Main
 			return mat;
 		}
 
-		// Step 1.
 		// The  most important function that converts the effect part of the script into usable info for the demo
 		//
 		// used by the LoadXml  function in executing code
-		public Effect LoadEffect(XmlNode nodeList) {
+		public Effect LoadEffect(XmlNode rootNode) {
 
-			Effect eff = effectManager.CreateEffect(nodeList.Attributes.GetNamedItem("type").InnerText);
+			Effect eff = effectManager.CreateEffect(rootNode.Attributes.GetNamedItem("type").InnerText);
 			
 			if(eff == null )
-				throw new Exception("plugin \"" + nodeList.InnerText + "\" not found"); 
+				throw new Exception("plugin \"" + rootNode.InnerText + "\" not found"); 
 
-			eff.Name = nodeList.Attributes.GetNamedItem("name").InnerText;
+			eff.Name = rootNode.Attributes.GetNamedItem("name").InnerText;
 			console.WriteLine(eff.Name);
-			eff.Start = TimeSpan.FromSeconds(Convert.ToDouble(nodeList.Attributes.GetNamedItem("start").InnerText));
-			eff.Stop = TimeSpan.FromSeconds(Convert.ToDouble(nodeList.Attributes.GetNamedItem("stop").InnerText));
+			eff.Start = TimeSpan.FromSeconds(Convert.ToDouble(rootNode.Attributes.GetNamedItem("start").InnerText));
+			eff.Stop = TimeSpan.FromSeconds(Convert.ToDouble(rootNode.Attributes.GetNamedItem("stop").InnerText));
 
-			foreach(XmlNode node in nodeList.ChildNodes) {
+			foreach(XmlNode node in rootNode.ChildNodes) {
 				console.WriteLine( "doing node : " + node.Name);
 				string name;
 				switch(node.Name) {
